@@ -240,15 +240,15 @@ namespace Dock
         }
 
         /// <summary>
-        /// The field order and the 256 and 80 character buffer sizes must match the native
-        /// structure that SHGetFileInfo fills.
+        /// The field order and the 260 (MAX_PATH) and 80 character buffer sizes must match the
+        /// native structure that SHGetFileInfo fills.
         /// </summary>
         public struct SHFILEINFO
         {
             public IntPtr hIcon;
             public int iIcon;
             public uint dwAttributes;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
             public string szDisplayName;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
             public string szTypeName;
