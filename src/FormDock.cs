@@ -49,14 +49,12 @@ namespace Dock
 
         void innerDockItems_OnItemRemoved(object sender, DockItemEventArgs e)
         {
-            // This must build the same name as in the add handler ("picture" + Index - 1), or the
-            // box is not found and the file is not deleted.
-            string picName = "picture" + (e.Item.Index - 1).ToString();
+            // The box is found by the item in its Tag: box names can repeat after a removal.
             for (int i = 0; i < this.Controls.Count; i++)
             {
                 if (this.Controls[i] is PictureBox)
                 {
-                    if (this.Controls[i].Name == picName)
+                    if (this.Controls[i].Tag == e.Item)
                     {
                         this.Controls.RemoveAt(i);
                         e.Item.Delete();
@@ -139,6 +137,7 @@ namespace Dock
                     {
                         _pb.Left = Screen.PrimaryScreen.WorkingArea.Width - _pb.Width;
                     }
+                    ((DockItem)_pb.Tag).PositionX = _pb.Left;
                     
                     this.innerDock.BackgroundSave();
                 }

@@ -247,6 +247,37 @@ namespace Dock.Tests
             Assert.True(Get<ToolStripMenuItem>(form, "menuDockShowPopup").Checked);
         }
 
+        [Fact]
+        public void IconDraggedPastAScreenEdgeIsSavedWhereItIsLeft()
+        {
+            int maximumLeft = Screen.PrimaryScreen.WorkingArea.Width - 64;
+            FormDock form = this.Start();
+            this.DropFiles(form, maximumLeft - 100, "a.txt");
+            PictureBox box = Boxes(form).Single();
+
+            Drag(form, box, 300, 0);
+            Assert.Equal(maximumLeft, box.Left);
+            Assert.Equal(maximumLeft.ToString(), SavedX("a.txt"));
+
+            Drag(form, box, -maximumLeft - 100, 0);
+            Assert.Equal(0, box.Left);
+            Assert.Equal("0", SavedX("a.txt"));
+        }
+
+        [Fact]
+        public void RemovingAnItemAddedAfterARemovalTakesAwayItsOwnIcon()
+        {
+            FormDock form = this.Start();
+            this.DropFiles(form, 0, "a.txt", "b.txt");
+            Drag(form, Box(form, "a.txt"), 0, -80);
+            this.DropFiles(form, 0, "c.txt");
+
+            Drag(form, Box(form, "c.txt"), 0, -80);
+
+            Assert.Equal(new[] { "b.txt" }, Boxes(form).Select(pb => ((DockItem)pb.Tag).Name));
+            Assert.Equal(new[] { Path.Combine(DockFolder, "b.txt") }, SavedFileNames());
+        }
+
         #endregion
 
         #region Helpers
