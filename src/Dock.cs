@@ -54,10 +54,10 @@ namespace Dock
         int maximumItems;
 
         // Config -> showPopupDescription
-        bool showPopupDescription;
+        bool showPopupDescription = true;
 
         // Config -> alwaysOnTop
-        bool alwaysOnTop;
+        bool alwaysOnTop = true;
 
         #endregion
 

@@ -34,6 +34,8 @@ namespace Dock
 
             this.menuDockShowPopup.Checked = innerDock.ShowPopupDescription;
             this.menuDockAlwaysOnTop.Checked = innerDock.AlwaysOnTop;
+            this.toolTipImages.Active = innerDock.ShowPopupDescription;
+            this.TopMost = innerDock.AlwaysOnTop;
 
             this.BackColor = Color.Black;
             this.opacityHover = 0.7;
@@ -253,7 +255,7 @@ namespace Dock
         {
             if (e.Button == MouseButtons.Right)
             {
-
+                this.contextMenuStripDock.Show(this, e.Location);
             }
         }
 
@@ -306,12 +308,12 @@ namespace Dock
             this.innerDock.AlwaysOnTop = this.menuDockAlwaysOnTop.Checked;
             this.innerDock.ShowPopupDescription = this.menuDockShowPopup.Checked;
             this.innerDock.Save();
+            this.notifyIconDock.Dispose();
         }
 
         // com azionadi tasto dx on Always On Top
         private void alwaysOnTopToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            this.innerDock.AlwaysOnTop = this.menuDockAlwaysOnTop.Checked;
             // The menu items do not toggle themselves on click, so this handler flips Checked and
             // applies the new state.
             if (this.menuDockAlwaysOnTop.Checked)
@@ -324,6 +326,7 @@ namespace Dock
                 this.menuDockAlwaysOnTop.Checked = true;
                 this.TopMost = true;
             }
+            this.innerDock.AlwaysOnTop = this.menuDockAlwaysOnTop.Checked;
         }
 
         private void FormDock_MouseMove(object sender, MouseEventArgs e)
@@ -333,7 +336,6 @@ namespace Dock
 
         private void menuDockShowPopup_Click(object sender, EventArgs e)
         {
-            this.innerDock.ShowPopupDescription = this.menuDockShowPopup.Checked;
             // Tooltips are switched on and off together through the ToolTip component, not for
             // each icon.
             if (this.menuDockShowPopup.Checked)
@@ -346,6 +348,7 @@ namespace Dock
                 this.menuDockShowPopup.Checked = true;
                 this.toolTipImages.Active = true;
             }
+            this.innerDock.ShowPopupDescription = this.menuDockShowPopup.Checked;
         }
     }
 }

@@ -76,6 +76,7 @@ namespace Dock.Tests
             Assert.Equal(new[] { 0, 300, 128 }, boxes.Select(pb => pb.Left));
             Assert.Equal(new[] { "kept", "gone", "third" }, boxes.Select(pb => Get<ToolTip>(form, "toolTipImages").GetToolTip(pb)));
             Assert.False(Get<ToolStripMenuItem>(form, "menuDockAlwaysOnTop").Checked);
+            Assert.False(form.TopMost);
             Assert.True(Get<ToolStripMenuItem>(form, "menuDockShowPopup").Checked);
         }
 
@@ -167,7 +168,9 @@ namespace Dock.Tests
             form.Close();
 
             Assert.Equal("False", SavedConfig("showPopupDescription"));
-            Assert.False(Get<ToolStripMenuItem>(this.Start(), "menuDockShowPopup").Checked);
+            form = this.Start();
+            Assert.False(Get<ToolStripMenuItem>(form, "menuDockShowPopup").Checked);
+            Assert.False(Get<ToolTip>(form, "toolTipImages").Active);
         }
 
         [Fact]
@@ -182,19 +185,24 @@ namespace Dock.Tests
             form.Close();
 
             Assert.Equal("False", SavedConfig("alwaysOnTop"));
-            Assert.False(Get<ToolStripMenuItem>(this.Start(), "menuDockAlwaysOnTop").Checked);
+            form = this.Start();
+            Assert.False(Get<ToolStripMenuItem>(form, "menuDockAlwaysOnTop").Checked);
+            Assert.False(form.TopMost);
         }
 
         [Fact]
         public void ExitSavesSettingsAndItemsAndEndsTheProgram()
         {
             WriteItems(BothSettingsOn);
+            bool trayIconDisposed = false;
             this.RunProgram(form =>
             {
                 this.DropFiles(form, 0, "a.txt");
                 Get<ToolStripMenuItem>(form, "menuDockAlwaysOnTop").PerformClick();
+                Get<NotifyIcon>(form, "notifyIconDock").Disposed += (s, e) => trayIconDisposed = true;
             });
 
+            Assert.True(trayIconDisposed);
             Assert.Equal("False", SavedConfig("alwaysOnTop"));
             Assert.Equal(new[] { Path.Combine(DockFolder, "a.txt") }, SavedFileNames());
         }
@@ -239,12 +247,39 @@ namespace Dock.Tests
         }
 
         [Fact]
-        public void ItemsFileWithoutConfigTurnsBothSettingsOn()
+        public void FirstStartAndItemsFileWithoutConfigTurnBothSettingsOn()
         {
-            FormDock form = this.Start("<dock><items/></dock>");
-
+            FormDock form = this.Start();
             Assert.True(Get<ToolStripMenuItem>(form, "menuDockAlwaysOnTop").Checked);
             Assert.True(Get<ToolStripMenuItem>(form, "menuDockShowPopup").Checked);
+            form.Close();
+            Assert.Equal(new[] { "True", "True" }, new[] { SavedConfig("alwaysOnTop"), SavedConfig("showPopupDescription") });
+
+            form = this.Start("<dock><items/></dock>");
+            Assert.True(Get<ToolStripMenuItem>(form, "menuDockAlwaysOnTop").Checked);
+            Assert.True(Get<ToolStripMenuItem>(form, "menuDockShowPopup").Checked);
+        }
+
+        [Fact]
+        public void SaveAfterAToggleKeepsWhatTheMenuShows()
+        {
+            FormDock form = this.Start(BothSettingsOn);
+            Get<ToolStripMenuItem>(form, "menuDockShowPopup").PerformClick();
+            Get<ToolStripMenuItem>(form, "menuDockAlwaysOnTop").PerformClick();
+
+            this.DropFiles(form, 0, "a.txt");
+
+            Assert.Equal(new[] { "False", "False" }, new[] { SavedConfig("alwaysOnTop"), SavedConfig("showPopupDescription") });
+        }
+
+        [Fact]
+        public void RightClickOnTheBarOpensItsMenu()
+        {
+            FormDock form = this.Start();
+
+            Call(form, "FormDock_MouseClick", form, new MouseEventArgs(MouseButtons.Right, 1, 100, 10, 0));
+
+            Assert.True(Get<ContextMenuStrip>(form, "contextMenuStripDock").Visible);
         }
 
         [Fact]
