@@ -134,6 +134,13 @@ namespace Dock.Tests
             Assert.Equal(new[] { "b.txt" }, Boxes(form).Select(pb => ((DockItem)pb.Tag).Name));
             Assert.False(File.Exists(Path.Combine(DockFolder, "a.txt")));
             Assert.Equal(new[] { Path.Combine(DockFolder, "b.txt") }, SavedFileNames());
+
+            // After a removal, a new item can get the Index (and box name) of an older one.
+            this.DropFiles(form, 0, "c.txt");
+            Drag(form, Box(form, "c.txt"), 0, -80);
+
+            Assert.Equal(new[] { "b.txt" }, Boxes(form).Select(pb => ((DockItem)pb.Tag).Name));
+            Assert.Equal(new[] { Path.Combine(DockFolder, "b.txt") }, SavedFileNames());
         }
 
         [Fact]
@@ -297,20 +304,6 @@ namespace Dock.Tests
             Drag(form, box, -maximumLeft - 100, 0);
             Assert.Equal(0, box.Left);
             Assert.Equal("0", SavedX("a.txt"));
-        }
-
-        [Fact]
-        public void RemovingAnItemAddedAfterARemovalTakesAwayItsOwnIcon()
-        {
-            FormDock form = this.Start();
-            this.DropFiles(form, 0, "a.txt", "b.txt");
-            Drag(form, Box(form, "a.txt"), 0, -80);
-            this.DropFiles(form, 0, "c.txt");
-
-            Drag(form, Box(form, "c.txt"), 0, -80);
-
-            Assert.Equal(new[] { "b.txt" }, Boxes(form).Select(pb => ((DockItem)pb.Tag).Name));
-            Assert.Equal(new[] { Path.Combine(DockFolder, "b.txt") }, SavedFileNames());
         }
 
         #endregion
