@@ -179,7 +179,10 @@ namespace Dock
         {
             if (this.Count < this.MaximumItems)
             {
-                innerDockItems.Add(item);
+                lock (this.innerDockItems)
+                {
+                    innerDockItems.Add(item);
+                }
                 item.Index = GetItemIndex(item);
                 Save();
                 ItemAdded(item);
@@ -197,8 +200,12 @@ namespace Dock
         /// <param name="item"></param>
         public void Remove(DockItem item)
         {
-            innerDockItems.Remove(item);
-            ItemRemoved(item);
+            int index = innerDockItems.IndexOf(item);
+            lock (this.innerDockItems)
+            {
+                innerDockItems.Remove(item);
+            }
+            ItemRemoved(index, item);
             Save();
         }
 
@@ -258,48 +265,56 @@ namespace Dock
         /// </summary>
         public void Save()
         {
-            IsSaving = true;
-
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Dock");
-            if (!Directory.Exists(folder))
-                Directory.CreateDirectory(folder);
-
-            using (XmlWriter writer = XmlWriter.Create(ItemsFileName))
+            // The lock keeps a background save and a change to the list, or two saves, apart.
+            lock (this.innerDockItems)
             {
-                writer.WriteStartDocument();
-                writer.WriteStartElement("dock");
-
-                writer.WriteStartElement("config");
-                writer.WriteElementString("alwaysOnTop", AlwaysOnTop.ToString());
-                writer.WriteElementString("showPopupDescription", ShowPopupDescription.ToString());
-                writer.WriteEndElement();
-
-                writer.WriteStartElement("items");
-                using (IEnumerator<DockItem> enumerator = GetEnumerator())
+                IsSaving = true;
+                try
                 {
-                    while (enumerator.MoveNext())
+                    string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Dock");
+                    if (!Directory.Exists(folder))
+                        Directory.CreateDirectory(folder);
+
+                    using (XmlWriter writer = XmlWriter.Create(ItemsFileName))
                     {
-                        DockItem item = enumerator.Current;
-                        writer.WriteStartElement("item");
-                        writer.WriteAttributeString("number", item.Index.ToString());
-                        writer.WriteAttributeString("X", item.PositionX.ToString());
-                        writer.WriteElementString("fileName", item.FileName);
+                        writer.WriteStartDocument();
+                        writer.WriteStartElement("dock");
+
+                        writer.WriteStartElement("config");
+                        writer.WriteElementString("alwaysOnTop", AlwaysOnTop.ToString());
+                        writer.WriteElementString("showPopupDescription", ShowPopupDescription.ToString());
                         writer.WriteEndElement();
+
+                        writer.WriteStartElement("items");
+                        using (IEnumerator<DockItem> enumerator = GetEnumerator())
+                        {
+                            while (enumerator.MoveNext())
+                            {
+                                DockItem item = enumerator.Current;
+                                writer.WriteStartElement("item");
+                                writer.WriteAttributeString("number", item.Index.ToString());
+                                writer.WriteAttributeString("X", item.PositionX.ToString());
+                                writer.WriteElementString("fileName", item.FileName);
+                                writer.WriteEndElement();
+                            }
+                        }
+                        writer.WriteEndElement();
+
+                        writer.WriteEndElement();
+                        writer.Flush();
                     }
+
+                    System.Diagnostics.Debug.Print(DateTime.Now.ToString() + ": Items file saved");
+                    System.Diagnostics.Debug.Print("");
+
+                    if (OnSaveComplete != null)
+                        OnSaveComplete(this, new EventArgs());
                 }
-                writer.WriteEndElement();
-
-                writer.WriteEndElement();
-                writer.Flush();
+                finally
+                {
+                    IsSaving = false;
+                }
             }
-
-            System.Diagnostics.Debug.Print(DateTime.Now.ToString() + ": Items file saved");
-            System.Diagnostics.Debug.Print("");
-
-            if (OnSaveComplete != null)
-                OnSaveComplete(this, new EventArgs());
-
-            IsSaving = false;
         }
 
         /// <summary>
@@ -352,7 +367,9 @@ namespace Dock
                 if (itemNode.Attributes["X"] != null)
                     int.TryParse(itemNode.Attributes["X"].Value, out positionX);
 
-                Add(DockItem.Load(number, fileName, positionX));
+                // Items that no longer fit, as after a change to a narrower screen, are left out.
+                if (!IsFull)
+                    Add(DockItem.Load(number, fileName, positionX));
             }
         }
 
@@ -369,11 +386,10 @@ namespace Dock
             }
         }
 
-        private void ItemRemoved(DockItem item)
+        private void ItemRemoved(int index, DockItem item)
         {
             if (OnItemRemoved != null)
             {
-                int index = innerDockItems.IndexOf(item);
                 OnItemRemoved(this, new DockItemEventArgs(index, item));
             }
         }

@@ -99,7 +99,7 @@ namespace Dock
                     }
                     else
                     {
-                        return x.Index.CompareTo(y);
+                        return 0;
                     }
                 }
             }
@@ -169,6 +169,10 @@ namespace Dock
             {
                 mimeType = regKey.GetValue("Content Type").ToString(); // image/jpeg
             }
+            if (regKey != null)
+            {
+                regKey.Close();
+            }
             return mimeType;
         }
     }
@@ -222,6 +226,7 @@ namespace Dock
                 return null;
             }
             object objVal = startKey.GetValue("");
+            startKey.Close();
             if (objVal == null)
             {
                 return null;
@@ -232,6 +237,7 @@ namespace Dock
                 return null;
             }
             object objVal2 = starKey2.GetValue("");
+            starKey2.Close();
             if (objVal2 == null)
             {
                 return null;

@@ -38,14 +38,14 @@ namespace Dock
             this.TopMost = innerDock.AlwaysOnTop;
 
             this.BackColor = Color.Black;
-            this.opacityHover = 0.7;
+            this.opacityHover = 1.0;
             this.opacityDim = 0.7;
             this.Opacity = this.opacityDim;
 
-            this.Left = 0;
+            this.Left = Screen.PrimaryScreen.WorkingArea.Left;
             // The bar's height comes from the designer's 64-pixel client height. The bar sits on
             // the bottom edge of the working area and spans its full width.
-            this.Top = Screen.PrimaryScreen.WorkingArea.Height - this.Height;
+            this.Top = Screen.PrimaryScreen.WorkingArea.Bottom - this.Height;
             this.Width = Screen.PrimaryScreen.WorkingArea.Width;
         }
 
@@ -58,7 +58,10 @@ namespace Dock
                 {
                     if (this.Controls[i].Tag == e.Item)
                     {
+                        PictureBox _pb = (PictureBox)this.Controls[i];
                         this.Controls.RemoveAt(i);
+                        _pb.Image.Dispose();
+                        _pb.Dispose();
                         e.Item.Delete();
                     }
                 }
@@ -268,10 +271,9 @@ namespace Dock
                 // with one message for each file that did not fit.
                 if (!this.innerDock.IsFull)
                 {
-                    // DragEventArgs.X is a screen coordinate. It matches the form's own X only
-                    // because the form's Left is 0. Count is taken before Add, so it is the new
-                    // item's index.
-                    this.innerDock.Add(DockItem.Create(this.innerDock.Count, file,e.X));
+                    // DragEventArgs.X is a screen coordinate, so the form's Left is taken off it.
+                    // Count is taken before Add, so it is the new item's index.
+                    this.innerDock.Add(DockItem.Create(this.innerDock.Count, file,e.X - this.Left));
                 }
                 else
                 {

@@ -54,7 +54,7 @@ namespace Dock.Tests
             {
                 Rectangle area = Screen.PrimaryScreen.WorkingArea;
                 Assert.True(form.Visible);
-                Assert.Equal(new Rectangle(0, area.Height - form.Height, area.Width, form.Height), form.Bounds);
+                Assert.Equal(new Rectangle(area.Left, area.Bottom - form.Height, area.Width, form.Height), form.Bounds);
                 Assert.True(form.Height >= 64);
                 Assert.Equal(Color.Black, form.BackColor);
                 NotifyIcon icon = Get<NotifyIcon>(form, "notifyIconDock");
@@ -78,6 +78,10 @@ namespace Dock.Tests
             Assert.False(Get<ToolStripMenuItem>(form, "menuDockAlwaysOnTop").Checked);
             Assert.False(form.TopMost);
             Assert.True(Get<ToolStripMenuItem>(form, "menuDockShowPopup").Checked);
+
+            // Items with the same Index compare as equal.
+            DockItem gone = (DockItem)boxes[1].Tag;
+            Assert.Equal(0, gone.Compare(gone, DockItem.Load(1, "/nonexistent/other.txt", 0)));
         }
 
         [Fact]
@@ -128,6 +132,8 @@ namespace Dock.Tests
         {
             FormDock form = this.Start();
             this.DropFiles(form, 0, "a.txt", "b.txt");
+            List<int> removedIndexes = new List<int>();
+            Get<Dock>(form, "innerDock").OnItemRemoved += (s, e) => removedIndexes.Add(e.Index);
 
             Drag(form, Box(form, "a.txt"), 0, -80);
 
@@ -141,6 +147,7 @@ namespace Dock.Tests
 
             Assert.Equal(new[] { "b.txt" }, Boxes(form).Select(pb => ((DockItem)pb.Tag).Name));
             Assert.Equal(new[] { Path.Combine(DockFolder, "b.txt") }, SavedFileNames());
+            Assert.Equal(new[] { 0, 1 }, removedIndexes);
         }
 
         [Fact]
@@ -231,8 +238,9 @@ namespace Dock.Tests
         public void FullDockShowsOneMessageForEachFileThatDoesNotFit()
         {
             int slots = Screen.PrimaryScreen.WorkingArea.Width / 64;
-            FormDock form = this.Start("<dock><items>" + string.Concat(Enumerable.Range(0, slots - 1).Select(i =>
-                "<item number=\"" + i + "\"><fileName>/nonexistent/" + i + ".txt</fileName></item>")) + "</items></dock>");
+            Func<int, string> items = count => "<dock><items>" + string.Concat(Enumerable.Range(0, count).Select(i =>
+                "<item number=\"" + i + "\"><fileName>/nonexistent/" + i + ".txt</fileName></item>")) + "</items></dock>";
+            FormDock form = this.Start(items(slots - 1));
 
             List<string> messages = MessageBoxes(() => this.DropFiles(form, 0, "a.txt", "b.txt", "c.txt"));
 
@@ -240,6 +248,9 @@ namespace Dock.Tests
             Assert.All(messages, m => Assert.Equal("Dock: The dock is full, no further icons can be added", m));
             Assert.Equal(slots, Boxes(form).Count);
             Assert.False(File.Exists(Path.Combine(DockFolder, "b.txt")));
+
+            // An items file with more items than fit, as after a change to a narrower screen.
+            Assert.Equal(slots, Boxes(this.Start(items(slots + 1))).Count);
         }
 
         [Fact]
