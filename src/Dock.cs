@@ -200,7 +200,7 @@ namespace Dock
         /// <param name="item"></param>
         public void Remove(DockItem item)
         {
-            int index = innerDockItems.IndexOf(item);
+            int index = GetItemIndex(item);
             lock (this.innerDockItems)
             {
                 innerDockItems.Remove(item);
