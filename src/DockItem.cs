@@ -92,15 +92,7 @@ namespace Dock
                 }
                 else
                 {
-                    int _res = x.Index.CompareTo(y.Index);
-                    if (_res != 0)
-                    {
-                        return _res;
-                    }
-                    else
-                    {
-                        return 0;
-                    }
+                    return x.Index.CompareTo(y.Index);
                 }
             }
         }
@@ -206,9 +198,8 @@ namespace Dock
             if (File.Exists(fileName))
             {
                 SHFILEINFO fi = new SHFILEINFO();
-                IntPtr retVal = SHGetFileInfo(fileName, 0, ref fi, Marshal.SizeOf(fi), (uint)flags);
-                Icon ic = Icon.FromHandle(fi.hIcon);
-                return ic;
+                SHGetFileInfo(fileName, 0, ref fi, Marshal.SizeOf(fi), (uint)flags);
+                return Icon.FromHandle(fi.hIcon);
             }
             return null;
         }

@@ -194,12 +194,6 @@ namespace Dock
                 this.Opacity = this.opacityDim;
                 PictureBox _pb = (PictureBox)sender;
                 _pb.SizeMode = PictureBoxSizeMode.CenterImage;
-
-                if (_pb.Tag is DockItem)
-                {
-                    DockItem _item = (DockItem)_pb.Tag;
-                    
-                }
             }
         }
 
@@ -210,21 +204,12 @@ namespace Dock
                 this.Opacity = this.opacityHover;
                 PictureBox _pb = (PictureBox)sender;
                 _pb.SizeMode = PictureBoxSizeMode.StretchImage;
-                
-                if (_pb.Tag is DockItem)
-                {
-                    DockItem _item = (DockItem)_pb.Tag;
-                    
-                }
             }
         }
 
         private void picBox_Click(object sender, EventArgs e)
         {
-            if (sender is PictureBox)
-            {
-                PictureBox _pb = (PictureBox)sender;
-            }
+
         }
 
         private void picBox_DoubleClick(object sender, EventArgs e)
