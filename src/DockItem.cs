@@ -51,7 +51,7 @@ namespace Dock
             this.PositionX = posX;
             this.Name = Path.GetFileName(fileName);
             this.FileExtension = Path.GetExtension(fileName);
-            this.FileExtensionDesc = Win32Ex.GetExtenstionDescription(this.FileExtension);
+            this.FileExtensionDesc = Win32Ex.GetExtensionDescription(this.FileExtension);
             this.MimeType = GetMimeType(fileName);
         }
 
@@ -183,7 +183,7 @@ namespace Dock
 
     #endregion
 
-    #region Sys Itegration
+    #region Sys Integration
 
     public class Win32Ex
     {
@@ -209,31 +209,31 @@ namespace Dock
         /// a file type, and that type key's default value is the description. A missing key or
         /// value at either step gives null.
         /// </summary>
-        public static string GetExtenstionDescription(string ext)
+        public static string GetExtensionDescription(string ext)
         {
-            Microsoft.Win32.RegistryKey startKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(ext);
-            if (startKey == null)
+            Microsoft.Win32.RegistryKey extensionKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(ext);
+            if (extensionKey == null)
             {
                 return null;
             }
-            object objVal = startKey.GetValue("");
-            startKey.Close();
-            if (objVal == null)
+            object typeName = extensionKey.GetValue("");
+            extensionKey.Close();
+            if (typeName == null)
             {
                 return null;
             }
-            Microsoft.Win32.RegistryKey starKey2 = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(objVal.ToString());
-            if (starKey2 == null)
+            Microsoft.Win32.RegistryKey typeKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(typeName.ToString());
+            if (typeKey == null)
             {
                 return null;
             }
-            object objVal2 = starKey2.GetValue("");
-            starKey2.Close();
-            if (objVal2 == null)
+            object description = typeKey.GetValue("");
+            typeKey.Close();
+            if (description == null)
             {
                 return null;
             }
-            return objVal2.ToString();
+            return description.ToString();
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace Dock {
             this.menuDockAlwaysOnTop.Name = "menuDockAlwaysOnTop";
             this.menuDockAlwaysOnTop.Size = new System.Drawing.Size(203, 22);
             this.menuDockAlwaysOnTop.Text = "Always on top";
-            this.menuDockAlwaysOnTop.Click += new System.EventHandler(this.alwaysOnTopToolStripMenuItem_Click);
+            this.menuDockAlwaysOnTop.Click += new System.EventHandler(this.menuDockAlwaysOnTop_Click);
             // 
             // toolStripMenuItem1
             // 

@@ -9,7 +9,7 @@ namespace Dock
 {
     public partial class FormDock : Form
     {
-        int maxVisibleDocItems;
+        int maxVisibleDockItems;
         Dock innerDock;
         double opacityHover;
         double opacityDim;
@@ -25,11 +25,11 @@ namespace Dock
             notifyIconDock.Text = Application.ProductName;
             
             // Each icon takes a 64-pixel slot, so a 1920-pixel working area gives 30 slots.
-            maxVisibleDocItems = (Screen.PrimaryScreen.WorkingArea.Width / 64);
-            innerDock = new Dock(maxVisibleDocItems);
+            maxVisibleDockItems = (Screen.PrimaryScreen.WorkingArea.Width / 64);
+            innerDock = new Dock(maxVisibleDockItems);
             // Subscribe before Load so that items restored by Load also get picture boxes.
-            innerDock.OnItemAdded += new EventHandler<DockItemEventArgs>(innerDockItems_OnItemAdded);
-            innerDock.OnItemRemoved += new EventHandler<DockItemEventArgs>(innerDockItems_OnItemRemoved);
+            innerDock.OnItemAdded += new EventHandler<DockItemEventArgs>(innerDock_OnItemAdded);
+            innerDock.OnItemRemoved += new EventHandler<DockItemEventArgs>(innerDock_OnItemRemoved);
             innerDock.Load();
 
             this.menuDockShowPopup.Checked = innerDock.ShowPopupDescription;
@@ -49,7 +49,7 @@ namespace Dock
             this.Width = Screen.PrimaryScreen.WorkingArea.Width;
         }
 
-        void innerDockItems_OnItemRemoved(object sender, DockItemEventArgs e)
+        void innerDock_OnItemRemoved(object sender, DockItemEventArgs e)
         {
             // The box is found by the item in its Tag: box names can repeat after a removal.
             for (int i = 0; i < this.Controls.Count; i++)
@@ -68,7 +68,7 @@ namespace Dock
             }
         }
 
-        void innerDockItems_OnItemAdded(object sender, DockItemEventArgs e)
+        void innerDock_OnItemAdded(object sender, DockItemEventArgs e)
         {
             PictureBox pb = new PictureBox();
             // The default position is the slot index, so index 3 gives Left 192. A saved PositionX
@@ -299,7 +299,7 @@ namespace Dock
         }
 
         // com azionadi tasto dx on Always On Top
-        private void alwaysOnTopToolStripMenuItem_Click(object sender, EventArgs e)
+        private void menuDockAlwaysOnTop_Click(object sender, EventArgs e)
         {
             // The menu items do not toggle themselves on click, so this handler flips Checked and
             // applies the new state.
