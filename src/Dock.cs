@@ -235,14 +235,10 @@ namespace Dock
         /// <returns>The index, or -1 if no DockItem has that name</returns>
         public int GetItemIndex(string name)
         {
-            using (IEnumerator<DockItem> enumerator = GetEnumerator())
+            foreach (DockItem item in innerDockItems)
             {
-                while (enumerator.MoveNext())
-                {
-                    DockItem item = enumerator.Current;
-                    if (name.ToUpper() == item.Name.ToUpper())
-                        return innerDockItems.IndexOf(item);
-                }
+                if (name.ToUpper() == item.Name.ToUpper())
+                    return innerDockItems.IndexOf(item);
             }
             return -1;
         }
@@ -286,17 +282,13 @@ namespace Dock
                         writer.WriteEndElement();
 
                         writer.WriteStartElement("items");
-                        using (IEnumerator<DockItem> enumerator = GetEnumerator())
+                        foreach (DockItem item in innerDockItems)
                         {
-                            while (enumerator.MoveNext())
-                            {
-                                DockItem item = enumerator.Current;
-                                writer.WriteStartElement("item");
-                                writer.WriteAttributeString("number", item.Index.ToString());
-                                writer.WriteAttributeString("X", item.PositionX.ToString());
-                                writer.WriteElementString("fileName", item.FileName);
-                                writer.WriteEndElement();
-                            }
+                            writer.WriteStartElement("item");
+                            writer.WriteAttributeString("number", item.Index.ToString());
+                            writer.WriteAttributeString("X", item.PositionX.ToString());
+                            writer.WriteElementString("fileName", item.FileName);
+                            writer.WriteEndElement();
                         }
                         writer.WriteEndElement();
 
