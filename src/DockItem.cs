@@ -149,12 +149,12 @@ namespace Dock
         }
 
         /// <summary>
-        /// Returns "application/octetstream" when the extension has no registry key or the key has
+        /// Returns "application/octet-stream" when the extension has no registry key or the key has
         /// no "Content Type" value. The extension is lowercased before the lookup.
         /// </summary>
         public static string GetMimeType(string fileName)
         {
-            string mimeType = "application/octetstream"; 
+            string mimeType = "application/octet-stream"; 
             string ext = System.IO.Path.GetExtension(fileName).ToLower();
             Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(ext);
             if (regKey != null && regKey.GetValue("Content Type") != null)
