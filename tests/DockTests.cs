@@ -45,7 +45,7 @@ namespace Dock.Tests
             Directory.Delete(this.sourceFolder, true);
         }
 
-        #region Jobs
+        #region Features
 
         [Fact]
         public void StartShowsTheBarAlongTheBottomWithTrayIcon()
